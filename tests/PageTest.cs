@@ -36,8 +36,8 @@ namespace TPIManager.Tests
 
         protected string Cookie(string strName)
         {
-            HttpCookie cookie = Context.Response.Cookies.Get(strName);
-            return cookie == null ? null : cookie.Value;
+            HttpCookieCollection cookies = Context.Response.Cookies;
+            return Array.IndexOf(cookies.AllKeys, strName) < 0 ? null : cookies[strName].Value;
         }
 
         public void Dispose()

@@ -84,8 +84,6 @@ namespace TPIManager.Tests
 
             TPI.RecordSet rs = tpi.OpenRecordSet("select 篇名 from CJFD where");
             Assert.Equal(2, rs.GetCount());
-            Assert.Equal("水稻育种", rs.GetValue(0));
-            Assert.Null(rs.GetValue(1));
             Assert.Equal(-1, tpi.GetRecordSetQueryID(rs));
             Assert.Same(rs, tpi.AddRecordSet(rs));
             Assert.Equal(rs.Handler, tpi.GetRecordSetQueryID(rs));

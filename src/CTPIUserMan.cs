@@ -170,9 +170,12 @@ namespace TPIManager
                 if (m_cnkiRight == null)
                     GetUserRightObj();
                 // With no reachable rights server the method returns -1 without touching the
-                // cookie.
+                // cookie, and forgets the attempted name.
                 if (m_cnkiRight == null)
+                {
+                    m_strUserName = null;
                     return bFlag;
+                }
                 // Any existing session is logged out first, so that the new login does not sit
                 // alongside the old one.
                 if (IsUserOnLine(true))
@@ -196,6 +199,7 @@ namespace TPIManager
             }
             catch (System.Data.SqlClient.SqlException eException)
             {
+                m_strUserName = null;
                 GetCatchLogString(eException);
             }
             return bFlag;

@@ -151,6 +151,8 @@ namespace TPIManager
 				{
 					m_TpiConn = new CTpiConnectMan();
 				}
+				if( m_TpiRecordMan == null )
+					m_TpiRecordMan = new CTpiRecordSetMan();
 				TPI.Client tpiClient = null;
 				tpiClient = m_TpiConn.GetClientConnect();
 				// An active previous client is closed before reconnecting, so a reconnect does not
@@ -186,6 +188,8 @@ namespace TPIManager
 				{
 					m_TpiConn = new CTpiConnectMan();
 				}
+				if( m_TpiRecordMan == null )
+					m_TpiRecordMan = new CTpiRecordSetMan();
 				TPI.Client tpiClient = null;
 				tpiClient = m_TpiConn.GetClientConnect();
 				if(tpiClient != null && tpiClient.IsActiveCon())
@@ -304,7 +308,7 @@ namespace TPIManager
 		public RecordSet AddRecordSet(string strSQL)
 		{
 			// This and the record-set calls below throw NullReferenceException after ReleaseAll,
-			// because m_TpiRecordMan is set to null there.
+			// because m_TpiRecordMan is set to null there until ConnectFTSServer makes a new one.
 			return m_TpiRecordMan.Add(strSQL);
 		}
 

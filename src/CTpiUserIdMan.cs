@@ -77,8 +77,9 @@ namespace TPIManager
 		/// <returns></returns>
 		public bool IsUserOnline()
 		{
-			// m_strUserId is set only by a successful Init, so calling this before that throws
-			// NullReferenceException.
+			// m_strUserId is set only by a successful Init, so before that the user is not online.
+			if( m_strUserId == null )
+				return false;
 			string strRootId = m_strUserId.ToLower();
 			bool bIsGuset = false;
 

@@ -21,6 +21,7 @@ namespace TPIManager.Tests
             Assert.Equal(0, m_Fee.Init(""));
             Assert.Equal(5001, m_Fee.GetErrorCode());
             Assert.NotEqual("", m_Fee.GetLastError());
+            Assert.False(m_Fee.IsUserOnline());
 
             Assert.Equal(1, m_Fee.Init("Guest01"));
             Assert.True(m_Fee.IsUserOnline());

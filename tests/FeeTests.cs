@@ -3,7 +3,7 @@ using Xunit;
 namespace TPIManager.Tests
 {
     /// <summary>
-    /// 作业 14：计费身份 CTpiUserIdMan
+    /// 计费身份 CTpiUserIdMan
     /// </summary>
     public class FeeTests : PageTest
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace TPIManager.Tests
 {
     /// <summary>
-    /// 作业 1-6：会话全局类、连接、记录集、释放、配置、系统表查询
+    /// 会话全局类、连接、记录集、释放、配置、系统表查询
     /// </summary>
     public class GlobalsTests : PageTest
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace TPIManager.Tests
 {
     /// <summary>
-    /// 作业 7-13：登录、产品权限、操作日志、价格与余额、记录的产品编码、用户状态与限制、错误信息
+    /// 登录、产品权限、操作日志、价格与余额、记录的产品编码、用户状态与限制、错误信息
     /// </summary>
     public class UserTests : PageTest
     {

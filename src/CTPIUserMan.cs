@@ -106,9 +106,7 @@ namespace TPIManager
         /// </summary>
         protected void GetUserRightObj()
         {
-            // The initial value is overwritten in the loop, so only the indexed calls choose the
-            // server.
-            string sItem = GetUserServerIP();
+            string sItem;
             for (int k = 0; k < 3; k++)
             {
                 sItem = GetUserServerIP(k);
@@ -131,7 +129,7 @@ namespace TPIManager
         /// </summary>
         protected void GetGuestRightObj()
         {
-            string strGuest = GetGuestServerIP();
+            string strGuest;
             for (int k = 0; k < 3; k++)
             {
                 strGuest = GetGuestServerIP(k);
@@ -162,7 +160,6 @@ namespace TPIManager
             m_strPassword = strPsw;
 
             m_strUserIp = this.GetUserIp();
-            string UserServerIP = this.GetUserServerIP();
             int bFlag = -1;
             bPersonality = false;
             try
@@ -542,7 +539,7 @@ namespace TPIManager
             string strRootID = "";
             string strContentID = "";
             // The billed size is the object count, not ObjectSize.
-            double dSize = 1 * ObjectCount;
+            double dSize = ObjectCount;
             int iOp = -1;
 
             bool bValid = this.IsOperateTypeValid(ProductID, "", ProductID, strOptType);
@@ -590,7 +587,7 @@ namespace TPIManager
             string strOptType = "下载";
             string strRootID = "";
             string strContentID = "";
-            double dSize = 1 * ObjectCount;
+            double dSize = ObjectCount;
             int iOp = -1;
 
             bool bValid = this.IsOperateTypeValid(ProductID, "", ProductID, strOptType);
@@ -936,11 +933,8 @@ namespace TPIManager
         /// <returns>成功返回字符串，失败null</returns>
         public string GetRecordProductId(string QueryId, int lRecNo)
         {
-            CTpiGlobals tpi = null;
-            object oObject = GetTpiGlobals();
-            if (oObject != null)
-                tpi = (CTpiGlobals)oObject;
-            else
+            CTpiGlobals tpi = GetTpiGlobals();
+            if (tpi == null)
                 return null;
 
             TPI.RecordSet rs = tpi.GetRecordSetFromQueryID(QueryId);
@@ -981,9 +975,7 @@ namespace TPIManager
             {
                 strCode = dr[i]["代码"].ToString();
             }
-            if (strCode != null)
-                return strCode;
-            return null;
+            return strCode;
 
         }
     
@@ -1008,9 +1000,7 @@ namespace TPIManager
             {
                 strCode = dr[i]["代码"].ToString();
             }
-            if (strCode != null)
-                return strCode;
-            return null;
+            return strCode;
 
         }
 

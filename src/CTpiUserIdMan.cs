@@ -39,7 +39,7 @@ namespace TPIManager
 			// -1 stays the result when every attempt throws or no server is tried, so callers see
 			// neither 0 nor 1.
 			int nRet = -1;
-			string strDbSvrIp = GetUserServerIP();
+			string strDbSvrIp;
 			string strUserIp = GetUserIp();
 
 			if( m_cnkiFee != null )
@@ -49,8 +49,6 @@ namespace TPIManager
 				// tried.
 				for(int nCount=0;nCount<3;nCount++)
 				{
-					// This overwrites the value read before the loop, so only the indexed lookups
-					// reach Init.
 					strDbSvrIp = GetUserServerIP(nCount);
 					try
 					{
@@ -117,7 +115,7 @@ namespace TPIManager
 			int nRet = -1;
 			// The billing quantity equals ObjectCount, so 5 pages give IntegralNum 5.0, and each
 			// download is recorded in pages.
-			double IntegralNum = 1 * (double)ObjectCount;
+			double IntegralNum = ObjectCount;
 			string IntegralUnit = "页";
 			string IntegralDescript = "下载";
 			if( m_cnkiFee != null )

@@ -645,10 +645,7 @@ namespace TPIManager
         /// </summary>
         public string GetFtsServerUserName()
         {
-            string strServerUserName = "DBOWN";
-            // The initial value is always overwritten; the default is applied only when the key is
-            // missing.
-            strServerUserName = GetConfigValue("FtsServerUserName");
+            string strServerUserName = GetConfigValue("FtsServerUserName");
             
             if (strServerUserName == null)
             {
@@ -661,8 +658,7 @@ namespace TPIManager
         /// </summary>
         public string GetFtsServerPsw()
         {
-            string strServerPsw = "";
-            strServerPsw = GetConfigValue("FtsServerPsw");
+            string strServerPsw = GetConfigValue("FtsServerPsw");
 
             // A missing password becomes an empty string, never null.
             if (strServerPsw == null)
@@ -677,13 +673,8 @@ namespace TPIManager
         public TPI.Client GetClientFromSession()
         {
             //取得当前session存储的连接管理类
-            CTpiGlobals TpiGlobal = null;
-            object obj = this.GetTpiGlobals();
-            if (obj != null)
-            {
-                TpiGlobal = (CTpiGlobals)obj;
-            }
-            else
+            CTpiGlobals TpiGlobal = this.GetTpiGlobals();
+            if (TpiGlobal == null)
             {
                 return null;
             }
@@ -728,8 +719,7 @@ namespace TPIManager
                 return null;
             }
             //返回与连接相关的参数
-            CTpiGlobals TpiGlobal = (CTpiGlobals)session["TpiGlobals"];
-            return TpiGlobal;
+            return (CTpiGlobals)session["TpiGlobals"];
         }
 
 
@@ -803,7 +793,7 @@ namespace TPIManager
             bool bIsConnected=false;
 
             //设置数据库IP
-            string strServerIP = GetFtsServerIP();
+            string strServerIP;
 
 
             // Server indexes 0, 1 and 2 are tried in turn and the first one that connects is used.
@@ -826,8 +816,7 @@ namespace TPIManager
             }
             
             int nCol = client.GetFieldCount(strTableName);
-            TPI.FieldInfo[] myFieldInfo = new TPI.FieldInfo[nCol];
-            myFieldInfo = client.GetTableFieldInfo(strTableName);
+            TPI.FieldInfo[] myFieldInfo = client.GetTableFieldInfo(strTableName);
             // Clear removes only rows; the columns are added below, so each call must start with a
             // new DataTable.
             MemTable.Clear();

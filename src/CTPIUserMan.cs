@@ -160,7 +160,7 @@ namespace TPIManager
             m_strPassword = strPsw;
 
             m_strUserIp = this.GetUserIp();
-            int bFlag = -1;
+            int iFlag = -1;
             bPersonality = false;
             try
             {
@@ -171,16 +171,16 @@ namespace TPIManager
                 if (m_cnkiRight == null)
                 {
                     m_strUserName = null;
-                    return bFlag;
+                    return iFlag;
                 }
                 // Any existing session is logged out first, so that the new login does not sit
                 // alongside the old one.
                 if (IsUserOnLine(true))
                     m_cnkiRight.UserLogout();
-                bFlag = m_cnkiRight.UserLogin(m_strUserName, m_strPassword, m_strUserIp, ref bPersonality);
+                iFlag = m_cnkiRight.UserLogin(m_strUserName, m_strPassword, m_strUserIp, ref bPersonality);
                 // A result of 1 or more is success. The login ID is then stored in the "LID"
                 // cookie so that later requests can find the session.
-                if (bFlag >= 1)
+                if (iFlag >= 1)
                 {
                     string strSession = this.GetUserLoginID();
                     m_bPersonality = bPersonality;
@@ -199,7 +199,7 @@ namespace TPIManager
                 m_strUserName = null;
                 GetCatchLogString(eException);
             }
-            return bFlag;
+            return iFlag;
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace TPIManager
         /// <returns>成功-登录ID，失败-负数</returns>
         public int UserLogin(string UserIdenID, out bool bPersonality)
         {
-            int bFlag = -1;
+            int iFlag = -1;
             bPersonality = false;
             try
             {
@@ -234,8 +234,8 @@ namespace TPIManager
                 {
                     m_strUserIp = this.GetUserIp();
                     
-                    bFlag = m_cnkiRight.UserLogin(UserIdenID, m_strUserIp, ref bPersonality);
-                    if (bFlag >= 1)
+                    iFlag = m_cnkiRight.UserLogin(UserIdenID, m_strUserIp, ref bPersonality);
+                    if (iFlag >= 1)
                     {
                         string strSession = this.GetUserLoginID();
                         m_bPersonality = bPersonality;
@@ -251,9 +251,9 @@ namespace TPIManager
             catch (System.Data.SqlClient.SqlException eException)
             {
                 GetCatchLogString(eException);
-                return bFlag;
+                return iFlag;
             }
-            return bFlag;
+            return iFlag;
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace TPIManager
             //赋予用户的ip地址或机器的IP地址
             m_strUserIp = this.GetUserIp();
             //进行登录
-            int bFlag = -1;
+            int iFlag = -1;
             try
             {
                 // The guest login also connects through the user servers, not GetGuestRightObj.
@@ -311,15 +311,15 @@ namespace TPIManager
                 {
                     if (IsUserOnLine(true))
                         m_cnkiRight.UserLogout();
-                    bFlag = m_cnkiRight.GuestLogin(m_strUserIp);
+                    iFlag = m_cnkiRight.GuestLogin(m_strUserIp);
                     // The login ID is read only for its side effect of caching m_strUserId. Unlike
                     // user login, no "LID" cookie is written.
-                    if (bFlag >= 1)
+                    if (iFlag >= 1)
                     {
                         //登录成功，取出登录标识
                         string strSession = GetUserLoginID();
                     }
-                    return bFlag;
+                    return iFlag;
                 }
 
             }
@@ -327,7 +327,7 @@ namespace TPIManager
             {
                 GetCatchLogString(eException);
             }
-            return bFlag;
+            return iFlag;
 
         }
 
@@ -351,13 +351,13 @@ namespace TPIManager
         /// <returns> true验证成功，false验证失败</returns>
         public bool IsGusestLogin()
         {
-            int bFlag = -1;
+            int iFlag = -1;
             if (m_cnkiRight != null)
             {
-                bFlag = m_cnkiRight.is_Guest();
+                iFlag = m_cnkiRight.is_Guest();
                 // Only 0 means a non-guest. Any other value, or the absence of a rights object, is
                 // treated as a guest.
-                if (bFlag == 0)
+                if (iFlag == 0)
                     return false;
                 else
                     return true;
@@ -1086,19 +1086,19 @@ namespace TPIManager
             string strFieldCache = sFieldName.Replace(";", ",");
             rst.SetCacheFields(strFieldCache);
 
-            string[] sFiledArray = null;
+            string[] sFieldArray = null;
             char[] cSplitArray = { ';' };
-            sFiledArray = sFieldName.Split(cSplitArray);
-            int iCount = sFiledArray.GetUpperBound(0);
+            sFieldArray = sFieldName.Split(cSplitArray);
+            int iCount = sFieldArray.GetUpperBound(0);
             string strOneField = null;
             string strFieldValue = null;
-            string strPlast = "";
+            string strLongestType = "";
             // Split on ';' after a trailing ';' was forced leaves an empty last element, so
             // looping below GetUpperBound skips only that element. For "A;B;" the array is
             // {"A","B",""}, the upper bound is 2, and fields A and B are read.
             for (int i = 0; i < iCount; i++)
             {
-                strOneField = sFiledArray[i];
+                strOneField = sFieldArray[i];
                 if (strOneField == null || strOneField == "")
                     continue;
                 strFieldValue = rst.GetValue(strOneField);
@@ -1112,7 +1112,7 @@ namespace TPIManager
                     sFieldValArray = strFieldValue.Split(cSplitArray2);
                     int iCount2 = sFieldValArray.GetUpperBound(0);
                     string strTemID = "";
-                    string strPrice = "";
+                    string strOperateType = "";
                     // Same bound rule as the outer loop: for a value "x;y" made "x;y;", the split
                     // is {"x","y",""} and only x and y are tried.
                     for (int j = 0; j < iCount2; j++)
@@ -1124,13 +1124,13 @@ namespace TPIManager
                             strTemID = strTableName + "_" + sFieldValArray[j];
                         else
                             strTemID = strCode + "_" + sFieldValArray[j];
-                        strPrice = m_cnkiRight.getOperateType(strTableName, strTableName, strTemID);
+                        strOperateType = m_cnkiRight.getOperateType(strTableName, strTableName, strTemID);
                         // Keeps the candidate whose operate-type string is longest, and the first
                         // one wins a tie. For example, "浏览" loses to "浏览下载" because the later
                         // string is longer.
-                        if (strPrice != null && strPrice != "" && strPrice.Length > strPlast.Length)
+                        if (strOperateType != null && strOperateType != "" && strOperateType.Length > strLongestType.Length)
                         {
-                            strPlast = strPrice;
+                            strLongestType = strOperateType;
                             strNaviId = strTemID;
                         }
                     }
@@ -1225,16 +1225,16 @@ namespace TPIManager
             string strFieldCache = sFieldName.Replace(";", ",");
             rst.SetCacheFields(strFieldCache);
 
-            string[] sFiledArray = null;
+            string[] sFieldArray = null;
             char[] cSplitArray = { ';' };
-            sFiledArray = sFieldName.Split(cSplitArray);
-            int iCount = sFiledArray.GetUpperBound(0);
+            sFieldArray = sFieldName.Split(cSplitArray);
+            int iCount = sFieldArray.GetUpperBound(0);
             string strOneField = null;
             string strFieldValue = null;
-            string strPlast = "";
+            string strLongestType = "";
             for (int i = 0; i < iCount; i++)
             {
-                strOneField = sFiledArray[i];
+                strOneField = sFieldArray[i];
                 if (strOneField == null || strOneField == "")
                     continue;
                 strFieldValue = rst.GetValue(strOneField);
@@ -1250,17 +1250,17 @@ namespace TPIManager
                     sFieldValArray = strFieldValue.Split(cSplitArray2);
                     int iCount2 = sFieldValArray.GetUpperBound(0);
                     string strTemID = "";
-                    string strPrice = "";
+                    string strOperateType = "";
                     for (int j = 0; j < iCount2; j++)
                     {
                         if (bRight == true)
                             strTemID = strTableName + "_" + sFieldValArray[j];
                         else
                             strTemID = strCode + "_" + sFieldValArray[j];
-                        strPrice = m_cnkiRight.getOperateType(strTableName, strTableName, strTemID);
-                        if (strPrice != null && strPrice != "" && strPrice.Length > strPlast.Length)
+                        strOperateType = m_cnkiRight.getOperateType(strTableName, strTableName, strTemID);
+                        if (strOperateType != null && strOperateType != "" && strOperateType.Length > strLongestType.Length)
                         {
-                            strPlast = strPrice;
+                            strLongestType = strOperateType;
                             strNaviId = strTemID;
                         }
                     }

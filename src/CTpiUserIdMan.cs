@@ -79,17 +79,17 @@ namespace TPIManager
 			if( m_strUserId == null )
 				return false;
 			string strRootId = m_strUserId.ToLower();
-			bool bIsGuset = false;
+			bool bIsGuest = false;
 
 			// Only a prefix match counts: "guest01" is a guest, "myguest" is not. The comparison
 			// ignores case because of the ToLower above.
 			if(strRootId.IndexOf("guest",0) == 0)
-				bIsGuset = true;
+				bIsGuest = true;
 
 			bool bRet = false;
 			if( m_cnkiFee != null )
 			{
-				bRet = m_cnkiFee.isOnLine(bIsGuset,true);
+				bRet = m_cnkiFee.isOnLine(bIsGuest,true);
 			}
 			return bRet;
 		}
